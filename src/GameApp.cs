@@ -89,7 +89,7 @@ namespace WrongKey
             // The board goes read-only whenever a modal is open, the run is outside the fight, or
             // a phrase is playing. This stops clicks from landing on keys that sit under an
             // overlay.
-            ink.Interactive = !help && !restartPrompt && game.Phase == RunPhase.Fighting && !busy;
+            ink.Interactive = !help && !restartPrompt && game.Phase == RunPhase.Battle && !busy;
             ink.Tooltip = "";
 
             DrawHeader(); DrawArena(); DrawPhrase(); DrawKeyboard(); DrawGuide();
@@ -521,7 +521,7 @@ namespace WrongKey
             // This checks again for the Enter key, since keyboard input reaches here without going
             // through the button's interactive check. The second argument true marks the turn as
             // committed, unlike Listen.
-            if (!busy && game.Phase == RunPhase.Fighting && game.Phrase.Count == 3)
+            if (!busy && game.Phase == RunPhase.Battle && game.Phrase.Count == 3)
                 StartCoroutine(battleController.Perform(true, Flash, OnTurnCommitted));
         }
         void Listen()
@@ -552,13 +552,13 @@ namespace WrongKey
             if (e.type != EventType.KeyDown) return;
             // F1 is ignored while a phrase plays or during reward and ending screens, so help
             // cannot cover those states.
-            if (e.keyCode == KeyCode.F1 && !busy && !restartPrompt && game.Phase == RunPhase.Fighting) { help = !help; e.Use(); return; }
+            if (e.keyCode == KeyCode.F1 && !busy && !restartPrompt && game.Phase == RunPhase.Battle) { help = !help; e.Use(); return; }
             // Escape closes the topmost overlay first. It only opens help when nothing is open and
             // the fight is idle.
             if (e.keyCode == KeyCode.Escape)
             {
                 if (help) help = false; else if (restartPrompt) restartPrompt = false;
-                else if (!busy && game.Phase == RunPhase.Fighting) help = true;
+                else if (!busy && game.Phase == RunPhase.Battle) help = true;
                 e.Use(); return;
             }
             // Keys for the game itself need the same conditions as mouse input on the board.

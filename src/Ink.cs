@@ -93,16 +93,16 @@ namespace WrongKey
             { Event.current.Use(); return true; }
             return false;
         }
-        public bool Button(Rect rect, string label, Color accent, bool enabled = true, bool filled = false, int size = 17)
+        public bool Button(Rect rect, string label, Color accent, bool interactive = true, bool filled = false, int fontSize = 17)
         {
-            bool hover = enabled && Hover(rect);
+            bool hover = interactive && Hover(rect);
             Color fill = filled ? accent : hover ? PanelLight : Panel;
             // Disabled wins over filled and hover, so a disabled button never shows its accent
             // fill.
-            if (!enabled) fill = PanelLight;
-            Box(rect, fill); Border(rect, enabled ? accent : Edge, hover ? 2 : 1);
-            Text(rect, label, size, enabled ? (filled ? Background : accent) : Muted, true, TextAnchor.MiddleCenter);
-            return Click(rect, enabled);
+            if (!interactive) fill = PanelLight;
+            Box(rect, fill); Border(rect, interactive ? accent : Edge, hover ? 2 : 1);
+            Text(rect, label, fontSize, interactive ? (filled ? Background : accent) : Muted, true, TextAnchor.MiddleCenter);
+            return Click(rect, interactive);
         }
         public void Bar(Rect rect, float fraction, Color color) { Box(rect, Background); Box(new Rect(rect.x, rect.y, rect.width * Mathf.Clamp01(fraction), rect.height), color); }
         public void Pill(Rect rect, string text, Color color, int size = 14)

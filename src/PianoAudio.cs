@@ -118,7 +118,7 @@ namespace WrongKey
                 yield return new WaitForSecondsRealtime(delayBetweenNotes);
             }
             yield return new WaitForSecondsRealtime(chordDelay);
-            if (phrase.Count == 3 && Music.Detect(phrase[0].Pitch, phrase[1].Pitch, phrase[2].Pitch).Kind != ChordKind.None)
+            if (phrase.Count == 3 && Music.Detect(new[] { phrase[0].Pitch, phrase[1].Pitch, phrase[2].Pitch }).Kind != ChordKind.None)
             {
                 // Ударяем и одновременно, и последовательно: слушатель слышит
                 // аккорд, но ещё и проверяет, какие ноты на него приходят.

@@ -81,7 +81,7 @@ namespace WrongKey.Runtime.UI
         /// busy animating, and with no help or restart modal and no main menu showing. The pause
         /// menu is checked separately by the callers.
         /// </summary>
-        bool CanPlay => Game is { Phase: BattlePhase.Running } && !controller.Busy && !HasBlockingModal
+        bool CanPlay => Game is { Phase: RunPhase.Battle } && !controller.Busy && !HasBlockingModal
             && (mainMenuRoot == null || !mainMenuRoot.activeSelf);
 
         void Start()
@@ -112,7 +112,7 @@ namespace WrongKey.Runtime.UI
             if (!keyboardShortcuts || controller == null || Game == null) return;
             // F1 toggles help only during a running, non-busy battle while the pause menu is
             // closed, so help never stacks over the pause overlay.
-            if (Input.GetKeyDown(KeyCode.F1) && !controller.Busy && Game.Phase == BattlePhase.Running
+            if (Input.GetKeyDown(KeyCode.F1) && !controller.Busy && Game.Phase == RunPhase.Battle
                 && (pauseMenuRoot == null || !pauseMenuRoot.activeSelf))
             {
                 if (helpModal != null && helpModal.Visible) CloseHelp();
@@ -316,7 +316,7 @@ namespace WrongKey.Runtime.UI
         {
             // Pausing is refused while busy, outside a running battle, behind a modal, or on the
             // main menu. This keeps Escape from opening the pause menu over those screens.
-            if (controller == null || controller.Busy || Game == null || Game.Phase != BattlePhase.Running || HasBlockingModal
+            if (controller == null || controller.Busy || Game == null || Game.Phase != RunPhase.Battle || HasBlockingModal
                 || mainMenuRoot != null && mainMenuRoot.activeSelf) return;
             if (pauseMenuRoot != null) pauseMenuRoot.SetActive(true);
             Refresh();

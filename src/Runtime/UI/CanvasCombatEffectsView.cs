@@ -25,12 +25,12 @@ namespace WrongKey.Runtime.UI
         [SerializeField] private HoverTooltipTrigger enemyModulationTooltip;
 
         /// <summary>
-        /// Badges show only during the Strike phase; otherwise, or with a null battle or preview,
+        /// Badges show only during the Battle phase; otherwise, or with a null battle or preview,
         /// every badge is hidden.
         /// </summary>
         public void Render(Battle game, PhraseResult preview)
         {
-            if (game == null || preview == null || game.Phase != RunPhase.Strike)
+            if (game == null || preview == null || game.Phase != RunPhase.Battle)
             {
                 HideAll();
                 return;
