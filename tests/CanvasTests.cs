@@ -160,6 +160,9 @@ namespace WrongKey.Tests
             Apply("A", "D", "G", "Return", "Escape");
             Assert.True(Open("pauseMenuRoot"));
             Assert.Empty(Apply("S"));
+            Assert.Empty(Apply("press:keyboard/keys/7", "rpress:keyboard/keys/9", "press:actions/exampleButton", "press:actions/playButton"));
+            Assert.False(Program.Find<CanvasInputGate>("inputGate").Interactive);
+            Assert.Equal((2, 0), (Game.Turn, Game.Phrase.Count));
             Apply("call:ContinueFromPause");
             Assert.False(Open("pauseMenuRoot"));
             Assert.Single(Apply("S"));

@@ -78,11 +78,10 @@ namespace WrongKey.Runtime.UI
         bool HasBlockingModal => helpModal != null && helpModal.Visible || restartModal != null && restartModal.Visible;
         /// <summary>
         /// Notes and actions are accepted only during a running battle, while the controller is not
-        /// busy animating, and with no help or restart modal and no main menu showing. The pause
-        /// menu is checked separately by the callers.
+        /// busy animating, and with no help or restart modal, no main menu and no pause menu showing.
         /// </summary>
         bool CanPlay => Game is { Phase: RunPhase.Battle } && !controller.Busy && !HasBlockingModal
-            && (mainMenuRoot == null || !mainMenuRoot.activeSelf);
+            && (mainMenuRoot == null || !mainMenuRoot.activeSelf) && (pauseMenuRoot == null || !pauseMenuRoot.activeSelf);
 
         void Start()
         {
@@ -131,8 +130,7 @@ namespace WrongKey.Runtime.UI
                 else OpenPauseMenu();
                 return;
             }
-            // Playing keys are ignored while paused, because CanPlay does not look at the pause
-            // menu.
+            // Playing keys are ignored while paused.
             if (!CanPlay || pauseMenuRoot != null && pauseMenuRoot.activeSelf) return;
             if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) { controller.PlayTurn(); return; }
             if (Input.GetKeyDown(KeyCode.Backspace)) { controller.Undo(); return; }
@@ -257,7 +255,7 @@ namespace WrongKey.Runtime.UI
 
         /// <summary>
         /// View events pass through the same CanPlay gate as the hotkeys, so a click that lands
-        /// while busy or while a modal is open is dropped.
+        /// while busy, paused or while a modal is open is dropped.
         /// </summary>
         void HandlePitchPressed(int pitch) { if (CanPlay) controller.PressPitch(pitch); }
         void HandlePitchListen(int pitch) { if (CanPlay) controller.ListenPitch(pitch); }

@@ -62,6 +62,7 @@ namespace WrongKey.Runtime.UI
         private bool backgroundSpriteCaptured;
         private Sprite originalFaceSprite;
         private bool faceSpriteCaptured;
+        private Color? renderedColor;
 
         public int Pitch => pitch;
 
@@ -129,6 +130,7 @@ namespace WrongKey.Runtime.UI
                     : backgroundSprite != null ? backgroundSprite
                     : normalSprite != null ? normalSprite : originalBackgroundSprite;
                 background.color = backgroundColor;
+                renderedColor = backgroundColor;
             }
 
             if (character != null)
@@ -181,13 +183,14 @@ namespace WrongKey.Runtime.UI
 
         private IEnumerator FlashRoutine()
         {
-            // The colour is captured at flash time and restored after 0.08 s of real time; a
-            // Render during that window is overwritten by the restore.
+            // After 0.08 s of real time the colour of the latest Render is restored, so a Render
+            // or another flash in that window is not undone; before any Render the flash-time
+            // colour is.
             var color = background.color;
             background.color = Color.white;
             // Realtime wait, so the flash still ends while timeScale is 0.
             yield return new WaitForSecondsRealtime(0.08f);
-            background.color = color;
+            background.color = renderedColor ?? color;
         }
     }
 }
