@@ -130,8 +130,8 @@ namespace WrongKey.Runtime.UI
                 else OpenPauseMenu();
                 return;
             }
-            // Playing keys are ignored while paused.
-            if (!CanPlay || pauseMenuRoot != null && pauseMenuRoot.activeSelf) return;
+            // Playing keys are ignored while paused, because CanPlay looks at the pause menu.
+            if (!CanPlay) return;
             if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) { controller.PlayTurn(); return; }
             if (Input.GetKeyDown(KeyCode.Backspace)) { controller.Undo(); return; }
             if (Input.GetKeyDown(KeyCode.Space)) { controller.ListenPhrase(); return; }
