@@ -136,11 +136,10 @@ namespace WrongKey
             ink.Text(new Rect(57, 111, 394, 24), "ТВОЙ ИНСТРУМЕНТ", 13, Ink.Mint, true);
             DrawKeyActor(75, 152, Ink.Paper, -0.6f); DrawKeyActor(126, 143, Ink.Mint, 0);
             DrawKeyActor(177, 154, Ink.Gold, 0.8f);
-            // 44 is written here, and again in the bar below, as the full-health reference. If the
-            // controller's maximum HP changes, both places must change with it.
-            ink.Text(new Rect(260, 143, 221, 48), game.Hp + " / " + 44, 36, Ink.Paper, true);
+            // The label and the bar below both measure Hp against the full health of the run.
+            ink.Text(new Rect(260, 143, 221, 48), game.Hp + " / " + Battle.StartingHealth, 36, Ink.Paper, true);
             ink.Text(new Rect(263, 188, 221, 23), "ЦЕЛОСТНОСТЬ", 11, Ink.Muted);
-            ink.Bar(new Rect(262, 217, 217, 8), game.Hp / 44f, Ink.Mint);
+            ink.Bar(new Rect(262, 217, 217, 8), game.Hp / (float)Battle.StartingHealth, Ink.Mint);
             // Each scar is a separate flag per pitch, so the count equals the number of cracked
             // keys, not the number of mistakes.
             int scars = 0; foreach (bool scar in game.Scars) if (scar) scars++;

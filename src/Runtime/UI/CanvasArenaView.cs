@@ -36,12 +36,11 @@ namespace WrongKey.Runtime.UI
             // example, a Stage of 5 with three names shows the third enemy.
             int stage = Mathf.Clamp(game.Stage, 0, Battle.EnemyNames.Length - 1);
 
-            // The player maximum of 44 appears both here and in the bar below, so both must change
-            // together.
+            // The label and the bar below both measure Hp against the full health of the run.
             if (playerHpLabel != null)
-                playerHpLabel.text = game.Hp + " / " + 44 + " HP";
+                playerHpLabel.text = game.Hp + " / " + Battle.StartingHealth + " HP";
 
-            SetBar(playerHpBar, game.Hp, 44);
+            SetBar(playerHpBar, game.Hp, Battle.StartingHealth);
 
             if (enemyNameLabel != null)
                 enemyNameLabel.text = Battle.EnemyNames[stage];
