@@ -198,7 +198,7 @@ namespace WrongKey
             ink.Text(new Rect(34, 306, 480, 22), "01  /  СОБЕРИ ФРАЗУ ИЗ ТРЁХ КЛАВИШ", 14, Ink.Gold, true);
             if (ink.Button(new Rect(793, 301, 102, 31), "Отменить", Ink.Muted, interactive: game.Phrase.Count > 0 && !busy, fontSize: 12)) Undo();
             if (ink.Button(new Rect(904, 301, 102, 31), "Очистить", Ink.Muted, interactive: game.Phrase.Count > 0 && !busy, fontSize: 12)) battleController.ClearPhrase();
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Battle.PhraseSize; i++)
             {
                 var r = new Rect(32 + i * 325, 340, 314, 69);
                 bool filled = i < game.Phrase.Count;
@@ -305,7 +305,7 @@ namespace WrongKey
             // Chapter-one onboarding subordinates the reference until the player
             // has seen both the ordered input row and the full prediction row.
             string cue = game.Stage == 0 && game.Turn == 1 && game.EnemyMemory.Count == 0
-                ? (game.Phrase.Count < 3 ? "ОБУЧЕНИЕ: НАЖМИ ДО, МИ И СОЛЬ — ПОРЯДОК ПОКАЖЕТ НОМЕР" : "ОБУЧЕНИЕ: ПРОВЕРЬ ПРОГНОЗ СПРАВА И НАЖМИ «СЫГРАТЬ»")
+                ? (game.Phrase.Count < Battle.PhraseSize ? "ОБУЧЕНИЕ: НАЖМИ ДО, МИ И СОЛЬ — ПОРЯДОК ПОКАЖЕТ НОМЕР" : "ОБУЧЕНИЕ: ПРОВЕРЬ ПРОГНОЗ СПРАВА И НАЖМИ «СЫГРАТЬ»")
                 : "ШПАРГАЛКА · ЛЮБОЙ КОРЕНЬ И ЛЮБОЙ ПОРЯДОК НОТ";
             ink.Text(new Rect(34, 640, 972, 22), cue, 13, game.Stage == 0 && game.Turn == 1 ? Ink.Gold : Ink.Muted, true);
             DrawGuideTile(32, 671, "ЯРКОЕ", "До · Ми · Соль", "12 урона", Ink.Red);
@@ -376,7 +376,7 @@ namespace WrongKey
             ink.Text(new Rect(1050, 686, 338, 29), after, 13, result.SelfDamage > 0 ? Ink.Red : Ink.Muted);
             if (ink.Hover(prediction) && result.Details.Count > 0) ink.Tooltip = string.Join("  ", result.Details.ToArray());
 
-            bool ready = game.Phrase.Count == 3;
+            bool ready = game.Phrase.Count == Battle.PhraseSize;
             string label = busy ? "ИСПОЛНЯЕТСЯ…" : (ready ? "СЫГРАТЬ ФРАЗУ  /  ENTER" : "ВЫБЕРИ ТРИ НОТЫ");
             // The play button turns red whenever the phrase would hurt the player, as a warning
             // before committing.
@@ -520,7 +520,7 @@ namespace WrongKey
             // This checks again for the Enter key, since keyboard input reaches here without going
             // through the button's interactive check. The second argument true marks the turn as
             // committed, unlike Listen.
-            if (!busy && game.Phase == RunPhase.Battle && game.Phrase.Count == 3)
+            if (!busy && game.Phase == RunPhase.Battle && game.Phrase.Count == Battle.PhraseSize)
                 StartCoroutine(battleController.Perform(true, Flash, OnTurnCommitted));
         }
         void Listen()

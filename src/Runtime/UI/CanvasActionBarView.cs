@@ -44,7 +44,7 @@ namespace WrongKey.Runtime.UI
                 return;
 
             bool hasNotes = game.Phrase.Count > 0;
-            bool complete = game.Phrase.Count == 3;
+            bool complete = game.Phrase.Count == Battle.PhraseSize;
 
             if (playButton != null)
                 playButton.interactable = interactive && complete;
@@ -68,7 +68,7 @@ namespace WrongKey.Runtime.UI
                 // With one note picked the label asks for 3 - 1 = 2 more.
                 playButtonLabel.text = complete
                     ? "СЫГРАТЬ ХОД · ENTER"
-                    : "ВЫБЕРИ ЕЩЁ " + (3 - game.Phrase.Count);
+                    : "ВЫБЕРИ ЕЩЁ " + (Battle.PhraseSize - game.Phrase.Count);
             }
         }
 

@@ -37,9 +37,9 @@ namespace WrongKey.Runtime.UI
             }
 
             if (figureLabel != null)
-                figureLabel.text = game.Phrase.Count == 3 ? preview.Title : "Собери фразу";
+                figureLabel.text = game.Phrase.Count == Battle.PhraseSize ? preview.Title : "Собери фразу";
             if (hintLabel != null)
-                hintLabel.text = game.Phrase.Count == 3 ? string.Join("\n", preview.Details.ToArray()) : "Выбери три разные клавиши";
+                hintLabel.text = game.Phrase.Count == Battle.PhraseSize ? string.Join("\n", preview.Details.ToArray()) : "Выбери три разные клавиши";
         }
     }
 }
