@@ -217,8 +217,8 @@ namespace WrongKey
             if (result.Unresolved.Count > 0) result.Details.Add("Чужая нота без разрешения: 6 HP и постоянная трещина.");
             // This is the self-damage that does not come from scars. Any excess means at least one
             // scarred key was played.
-            int base6 = result.Unresolved.Count * 6 + (result.Chord.Kind == ChordKind.Diminished ? 4 : 0);
-            if (result.SelfDamage > base6) result.Details.Add("Трещины: ещё 2 HP за каждую повреждённую клавишу.");
+            int baseSelfDamage = result.Unresolved.Count * 6 + (result.Chord.Kind == ChordKind.Diminished ? 4 : 0);
+            if (result.SelfDamage > baseSelfDamage) result.Details.Add("Трещины: ещё 2 HP за каждую повреждённую клавишу.");
             return result;
         }
 

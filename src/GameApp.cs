@@ -57,12 +57,12 @@ namespace WrongKey
 
             if (Camera.main == null)
             {
-                var output = new GameObject("Stage Camera").AddComponent<Camera>();
-                output.tag = "MainCamera"; output.clearFlags = CameraClearFlags.SolidColor;
+                var stageCamera = new GameObject("Stage Camera").AddComponent<Camera>();
+                stageCamera.tag = "MainCamera"; stageCamera.clearFlags = CameraClearFlags.SolidColor;
                 // A cullingMask of 0 means this camera renders no scene objects. It only clears
                 // the screen to the background colour behind the IMGUI layer.
-                output.backgroundColor = Ink.Background; output.cullingMask = 0;
-                output.orthographic = true;
+                stageCamera.backgroundColor = Ink.Background; stageCamera.cullingMask = 0;
+                stageCamera.orthographic = true;
             }
         }
 

@@ -88,9 +88,9 @@ namespace WrongKey
 
         public static string Interval(int from, int to)
         {
-            string[] italian = { "прима", "м. секунда", "б. секунда", "м. терция", "б. терция", "кварта", "тритон", "квинта", "м. секста", "б. секста", "м. септима", "б. септима" };
+            string[] intervalNames = { "прима", "м. секунда", "б. секунда", "м. терция", "б. терция", "кварта", "тритон", "квинта", "м. секста", "б. секста", "м. септима", "б. септима" };
             // The absolute difference is used, so the interval does not depend on direction.
-            return italian[Math.Abs(to - from) % 12];
+            return intervalNames[Math.Abs(to - from) % 12];
         }
 
         /// <summary>Equal temperament with A4 = 440 Hz and 60 as the visible middle C.</summary>

@@ -148,9 +148,9 @@ namespace WrongKey.Runtime.UI
         public void Refresh()
         {
             if (controller == null || Game == null) return;
-            bool input = CanPlay;
+            bool interactive = CanPlay;
             PhraseResult preview = Game.Preview();
-            if (inputGate != null) inputGate.SetInteractive(input);
+            if (inputGate != null) inputGate.SetInteractive(interactive);
             if (header != null) header.Render(Game, controller.Muted);
             // upgradeSlots must not be null here; a serialized field is normally an empty array
             // rather than null.
@@ -159,9 +159,9 @@ namespace WrongKey.Runtime.UI
             if (arena != null) arena.Render(Game);
             if (combatEffects != null) combatEffects.Render(Game, preview);
             if (phrase != null) phrase.Render(Game, preview);
-            if (keyboard != null) keyboard.Render(Game, input);
+            if (keyboard != null) keyboard.Render(Game, interactive);
             if (sidebar != null) sidebar.Render(Game, preview);
-            if (actions != null) actions.Render(Game, input);
+            if (actions != null) actions.Render(Game, interactive);
             if (footer != null) footer.Render(Game);
             if (reward != null) reward.Render(Game);
             if (ending != null) ending.Render(Game);
