@@ -34,8 +34,7 @@ namespace WrongKey
             // a GameApp from getting a second one.
             if (FindObjectOfType<GameApp>() != null) return;
 
-            var target = new GameObject("Wrong Key MVP");
-            target.AddComponent<GameApp>();
+            new GameObject("Wrong Key MVP").AddComponent<GameApp>();
         }
 
         void Awake()
@@ -156,8 +155,7 @@ namespace WrongKey
 
         void DrawKeyActor(float x, float y, Color color, float phase)
         {
-            float bob = Mathf.Sin(Time.unscaledTime * 1.8f + phase) * 3;
-            y += bob;
+            y += Mathf.Sin(Time.unscaledTime * 1.8f + phase) * 3;
             ink.Disc(new Rect(x - 4, 253, 55, 8), Ink.Background);
             ink.Line(new Vector2(x + 10, y + 70), new Vector2(x + 7, y + 86), Ink.Muted, 3);
             ink.Line(new Vector2(x + 30, y + 70), new Vector2(x + 35, y + 86), Ink.Muted, 3);

@@ -58,11 +58,10 @@ namespace WrongKey.Runtime.UI
             // Integer division gives whole upgrades only: a Resonance bonus of 45 with step 15
             // shows ×3, and 14 shows nothing.
             int count = value / step;
-            bool available = count > 0;
 
             // Deactivating this object also disables the tooltip trigger if it sits on the same
             // object, which hides an open tooltip.
-            gameObject.SetActive(available);
+            gameObject.SetActive(count > 0);
 
             if (count == 0)
                 return;
