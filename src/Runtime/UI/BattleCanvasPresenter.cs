@@ -76,12 +76,13 @@ namespace WrongKey.Runtime.UI
         /// </summary>
         Battle Game => controller == null ? null : controller.Game;
         bool HasBlockingModal => helpModal != null && helpModal.Visible || restartModal != null && restartModal.Visible;
+        bool Paused => pauseMenuRoot != null && pauseMenuRoot.activeSelf;
         /// <summary>
         /// Notes and actions are accepted only during a running battle, while the controller is not
         /// busy animating, and with no help or restart modal, no main menu and no pause menu showing.
         /// </summary>
         bool CanPlay => Game is { Phase: RunPhase.Battle } && !controller.Busy && !HasBlockingModal
-            && (mainMenuRoot == null || !mainMenuRoot.activeSelf) && (pauseMenuRoot == null || !pauseMenuRoot.activeSelf);
+            && (mainMenuRoot == null || !mainMenuRoot.activeSelf) && !Paused;
 
         void Start()
         {
@@ -111,8 +112,7 @@ namespace WrongKey.Runtime.UI
             if (!keyboardShortcuts || controller == null || Game == null) return;
             // F1 toggles help only during a running, non-busy battle while the pause menu is
             // closed, so help never stacks over the pause overlay.
-            if (Input.GetKeyDown(KeyCode.F1) && !controller.Busy && Game.Phase == RunPhase.Battle
-                && (pauseMenuRoot == null || !pauseMenuRoot.activeSelf))
+            if (Input.GetKeyDown(KeyCode.F1) && !controller.Busy && Game.Phase == RunPhase.Battle && !Paused)
             {
                 if (helpModal != null && helpModal.Visible) CloseHelp();
                 else OpenHelp();
@@ -124,7 +124,7 @@ namespace WrongKey.Runtime.UI
             if (Input.GetKeyDown(KeyCode.Escape))
             {
                 if (exitConfirmRoot != null && exitConfirmRoot.activeSelf) CancelExitToMenu();
-                else if (pauseMenuRoot != null && pauseMenuRoot.activeSelf) ContinueFromPause();
+                else if (Paused) ContinueFromPause();
                 else if (restartModal != null && restartModal.Visible) CloseRestart();
                 else if (helpModal != null && helpModal.Visible) CloseHelp();
                 else OpenPauseMenu();
@@ -330,7 +330,7 @@ namespace WrongKey.Runtime.UI
         public void AskExitToMenu()
         {
             // The exit confirmation can only come up from the open pause menu.
-            if (pauseMenuRoot == null || !pauseMenuRoot.activeSelf) return;
+            if (!Paused) return;
             if (exitConfirmRoot != null) exitConfirmRoot.SetActive(true);
             Refresh();
         }
