@@ -36,13 +36,8 @@ namespace UnityEngine
             AudioSource.struck.Clear();
             Application.quitRequested = false;
             Application.targetFrameRate = -1;
-            SetScreen(1440, 900);
-        }
-
-        public static void SetScreen(int width, int height)
-        {
-            Screen.width = width;
-            Screen.height = height;
+            Screen.width = 1440;
+            Screen.height = 900;
         }
 
         /// <summary>The key goes down in the next frame: GetKeyDown sees it and OnGUI gets a KeyDown.</summary>
